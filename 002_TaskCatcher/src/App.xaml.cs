@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace TaskCatcher;
+namespace TaskCatcher.App;
 
 /// <summary>
 /// App.xaml の相互作用ロジック

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.EntityFrameworkCore;
+using TaskCatcher.Core.Domain;
 
 namespace TaskCatcher;
 
@@ -9,11 +10,17 @@ public class AppDbContext : DbContext
     public DbSet<TaskItem> Tasks { get; set; } = null!;
     public DbSet<Owner> Owners { get; set; } = null!;
 
+    public AppDbContext() { }
+
+    public AppDbContext(DbContextOptions<AppDbContext> options) : base(options) { }
+
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
     {
+        // The program configures the context through its factory (AppPaths.DbFile); this file in
+        // the application's base directory serves only when nothing configured it, as for the
+        // design-time tools.
+        if (optionsBuilder.IsConfigured) return;
         var baseDir = AppDomain.CurrentDomain.BaseDirectory;
-        // The database file sits in the application's base directory, so each install folder has
-        // its own task store.
         var dbPath = Path.Combine(baseDir, "tasks.db");
         optionsBuilder.UseSqlite($"Data Source={dbPath}");
     }

@@ -85,12 +85,10 @@ public class OutlookSyncService : IOutlookSyncService
 
     private object? GetOutlookApp()
     {
-        object? app = null;
-        try
-        {
-            app = GetActiveObject("Outlook.Application");
-        }
-        catch
+        // GetActiveObject returns null rather than throwing when no instance is running, and a
+        // new instance is then created.
+        object? app = GetActiveObject("Outlook.Application");
+        if (app == null)
         {
             var t = Type.GetTypeFromProgID("Outlook.Application");
             if (t != null)

@@ -1,13 +1,14 @@
 using Microsoft.Win32;
 using System.Diagnostics;
+using TaskCatcher.Core.Abstractions;
 
-namespace TaskCatcher
+namespace TaskCatcher.App.Infrastructure.Platform
 {
     /// <summary>
     /// Autostart is a value named AppName under the current user's Run key. Only the current user's
     /// registry hive is used.
     /// </summary>
-    public static class StartupHelper
+    public class StartupService : IStartupService
     {
         // アプリケーションの名前（レジストリに登録される名前）
         private const string AppName = "TaskCatcher";
@@ -16,7 +17,7 @@ namespace TaskCatcher
         private const string RunPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
 
         // 現在スタートアップに登録されているか確認
-        public static bool IsRegistered()
+        public bool IsRegistered()
         {
             // A missing Run key counts as not registered.
             using (RegistryKey? key = Registry.CurrentUser.OpenSubKey(RunPath))
@@ -27,7 +28,7 @@ namespace TaskCatcher
         }
 
         // スタートアップへの登録/解除
-        public static void SetStartup(bool register)
+        public void SetStartup(bool register)
         {
             // Registering stores the path of the running executable. Unregistering passes false,
             // so an absent value does not throw.
