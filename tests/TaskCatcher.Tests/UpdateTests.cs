@@ -54,7 +54,7 @@ public class UpdateTests
     public async Task Checker_ReturnsNullForTheSameVersion()
     {
         UpdateInfo? info = new(new Version(9, 9), "");
-        await Serve(string.Format(Page, "1.0.0"), async url => info = await new HttpUpdateChecker(url).CheckAsync(new Version(1, 0, 0, 0)));
+        await Serve(string.Format(Page, "1.0.0.0"), async url => info = await new HttpUpdateChecker(url).CheckAsync(new Version(1, 0, 0, 0)));
         Assert.Null(info);
     }
 
