@@ -16,7 +16,7 @@ public class DataTests : IDisposable
     private readonly TempWorkspace _ws = new();
     public void Dispose() => _ws.Dispose();
 
-    private static TaskItem Task(string title, DateTime? to) => new() { Title = title, FromDate = to, ToDate = to };
+    private static TaskItem Ending(string title, DateTime? to) => new() { Title = title, FromDate = to, ToDate = to };
 
     [Fact]
     public async Task Migration_CreatesSchemaWithSeedOwner()
@@ -33,8 +33,8 @@ public class DataTests : IDisposable
         var repo = new TaskRepository(_ws.Factory);
         var border = new DateTime(2026, 11, 18);
         await repo.AddAsync(new TaskItem { Title = "old", Memo = "memo", ToDate = border.AddMinutes(-1), OwnerId = 1 });
-        await repo.AddAsync(Task("border", border));
-        await repo.AddAsync(Task("open", null));
+        await repo.AddAsync(Ending("border", border));
+        await repo.AddAsync(Ending("open", null));
 
         var stored = (await repo.GetAllAsync()).Single(t => t.Title == "old");
         Assert.Equal(("memo", 1), (stored.Memo, stored.OwnerId));
