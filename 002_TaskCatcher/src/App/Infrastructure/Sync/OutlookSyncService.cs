@@ -194,18 +194,24 @@ public class OutlookSyncService : IOutlookSyncService
         var account = _settings.Current.OutlookAccount;
         if (string.IsNullOrWhiteSpace(account)) return null;
 
+        dynamic? stores = null;
         try
         {
-            dynamic stores = ns.Stores;
+            stores = ns.Stores;
             int n = (int)stores.Count;
             for (int i = 1; i <= n; i++)
             {
                 var store = stores[i];
-                if (string.Equals((string)store.DisplayName, account, StringComparison.OrdinalIgnoreCase))
-                    return store.GetDefaultFolder(defaultFolderType);
+                try
+                {
+                    if (string.Equals((string)store.DisplayName, account, StringComparison.OrdinalIgnoreCase))
+                        return store.GetDefaultFolder(defaultFolderType);
+                }
+                finally { Marshal.ReleaseComObject(store); }
             }
         }
         catch { /* 指定アカウントが見つからない → プライマリにフォールバック */ }
+        finally { if (stores != null) Marshal.ReleaseComObject(stores); }
 
         return null;
     }
@@ -220,12 +226,12 @@ public class OutlookSyncService : IOutlookSyncService
         dynamic? outlook = GetActiveObject("Outlook.Application");
         if (outlook == null) return Array.Empty<string>();
 
-        dynamic? ns = null;
+        dynamic? ns = null, stores = null;
         try
         {
             ns = outlook.GetNamespace("MAPI");
             var result = new List<string>();
-            dynamic stores = ns.Stores;
+            stores = ns.Stores;
             int n = (int)stores.Count;
             for (int i = 1; i <= n; i++)
             {
@@ -251,6 +257,10 @@ public class OutlookSyncService : IOutlookSyncService
         catch { return Array.Empty<string>(); }
         finally
         {
+            if (stores != null)
+            {
+                try { Marshal.ReleaseComObject(stores); } catch { }
+            }
             if (ns != null)
             {
                 try { Marshal.ReleaseComObject(ns); } catch { }
