@@ -1,5 +1,5 @@
 /*
- * Declares placing a window of a given size, returning a Left and Right pair.
+ * Declares placing a window of a given size, returning its Left and Top.
  */
 namespace TaskCatcher.Core.Abstractions;
-public interface ICursorLocator { (double Left, double Right) PlaceWindow(double width, double height); }
+public interface ICursorLocator { (double Left, double Top) PlaceWindow(double width, double height); }
