@@ -28,7 +28,7 @@ using TaskCatcher.Core.Logic;
 
 namespace TaskCatcher.App;
 
-/// <summary>アプリケーション本体。起動順序の要（§11.1.1）。</summary>
+/// <summary>アプリケーション本体。起動順序の要。</summary>
 public partial class App : Application
 {
     /// <summary>
@@ -49,7 +49,7 @@ public partial class App : Application
 
     protected override void OnStartup(StartupEventArgs e)
     {
-        // 未処理例外のログ記録・最小化（§4.1.3）
+        // 未処理例外のログ記録・最小化
         DispatcherUnhandledException += (_, args) =>
         {
             FileLogger.Error("Unhandled dispatcher exception", args.Exception);
@@ -116,7 +116,7 @@ public partial class App : Application
             // A registration failure is ignored, yet IsFirstRun is still cleared and saved below,
             // so registration is attempted on the first run only.
             try { _host.Services.GetRequiredService<IStartupService>().SetStartup(true); }
-            catch { /* 起動は継続 §11.4 #19 */ }
+            catch { /* 起動は継続 */ }
             settings.IsFirstRun = false;
             settingsStore.Save(settings);
         }
@@ -253,7 +253,7 @@ public partial class App : Application
     /// </summary>
     private void ShowSettings()
     {
-        // キャプチャ中はホットキーを抑止して自己トリガー抑止（§7.3）
+        // キャプチャ中はホットキーを抑止して自己トリガー抑止
         var hotkey = _host!.Services.GetRequiredService<IHotkeyListener>();
         hotkey.Suspend();
         var scope = _host.Services.CreateScope();

@@ -8,7 +8,7 @@ using TaskCatcher.App.Infrastructure.Settings;
 
 namespace TaskCatcher.App.Services;
 
-/// <summary>プレーンテキストのログ出力。テレメトリは収集しない（§9.2.5）。</summary>
+/// <summary>プレーンテキストのログ出力。テレメトリは収集しない。</summary>
 public static class FileLogger
 {
     /// <summary>

@@ -8,7 +8,7 @@ using Wpf.Ui.Controls;
 
 namespace TaskCatcher.App.Services;
 
-/// <summary>テーマ適用サービス（§10.1）。</summary>
+/// <summary>テーマ適用サービス。</summary>
 public class ThemeService
 {
     public void Apply(string theme)

@@ -9,7 +9,7 @@ using TaskCatcher.Core.Abstractions;
 
 namespace TaskCatcher.App.Services;
 
-/// <summary>トレイバルーン通知（§10.1）。</summary>
+/// <summary>トレイバルーン通知。</summary>
 public class ToastService : INotificationService
 {
     private readonly Func<TaskbarIcon?> _iconAccessor;

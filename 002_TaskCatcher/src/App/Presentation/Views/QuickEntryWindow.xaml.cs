@@ -16,7 +16,7 @@ using Wpf.Ui.Controls;
 
 namespace TaskCatcher.App.Presentation.Views;
 
-/// <summary>クイック登録ウィンドウ（§8.1.3.1）。</summary>
+/// <summary>クイック登録ウィンドウ。</summary>
 public partial class QuickEntryWindow : FluentWindow
 {
     private readonly QuickEntryViewModel _vm;
