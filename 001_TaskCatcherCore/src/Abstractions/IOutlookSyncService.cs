@@ -1,3 +1,5 @@
+using TaskCatcher.Core.Domain;
+
 namespace TaskCatcher.Core.Abstractions;
 
 /// <summary>
@@ -6,10 +8,10 @@ namespace TaskCatcher.Core.Abstractions;
 public interface IOutlookSyncService
 {
     /// <summary>Outlook予定表へ予定を追加（syncOutlookチェックボックスの呼び出し点）。</summary>
-    void AddAppointment(Domain.TaskItem task, string ownerName);
+    void AddAppointment(TaskItem task, string ownerName);
 
     /// <summary>Outlook ToDoへタスクを追加（syncOutlookTodoチェックボックスの呼び出し点）。</summary>
-    void AddTask(Domain.TaskItem task, string ownerName);
+    void AddTask(TaskItem task, string ownerName);
 
     /// <summary>Outlookへ接続できるか試し、結果メッセージを返す。</summary>
     string TestConnection();

@@ -1,11 +1,13 @@
 /*
  * Declares loading, saving and resetting AppSettings, with Current exposing the settings in use.
  */
+using TaskCatcher.Core.Logic;
+
 namespace TaskCatcher.Core.Abstractions;
 public interface ISettingsStore
 {
-    TaskCatcher.Core.Logic.AppSettings Current { get; }
-    TaskCatcher.Core.Logic.AppSettings Load();
-    void Save(TaskCatcher.Core.Logic.AppSettings settings);
+    AppSettings Current { get; }
+    AppSettings Load();
+    void Save(AppSettings settings);
     void Reset();                                                    // 初期値戻し
 }

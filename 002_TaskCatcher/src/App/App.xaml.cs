@@ -235,7 +235,7 @@ public partial class App : Application
         var scope = _host!.Services.CreateScope();
         try
         {
-            var window = (Window)scope.ServiceProvider.GetRequiredService<TaskListWindow>();
+            var window = scope.ServiceProvider.GetRequiredService<TaskListWindow>();
             window.Closed += (_, _) => scope.Dispose();
             window.Show();
         }
@@ -259,7 +259,7 @@ public partial class App : Application
         var scope = _host.Services.CreateScope();
         try
         {
-            var window = (Window)scope.ServiceProvider.GetRequiredService<SettingsWindow>();
+            var window = scope.ServiceProvider.GetRequiredService<SettingsWindow>();
             window.ShowDialog();
         }
         finally

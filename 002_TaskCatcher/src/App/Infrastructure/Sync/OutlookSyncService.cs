@@ -135,8 +135,8 @@ public class OutlookSyncService : IOutlookSyncService
                 ? folder.Items.Add(1 /* olAppointmentItem */)
                 : outlook.CreateItem(1 /* olAppointmentItem */);
             item.Subject = task.Title;
-            item.Start = task.FromDate!.Value;
-            item.End   = task.ToDate!.Value;
+            item.Start = task.FromDate.Value;
+            item.End   = task.ToDate.Value;
             item.Body  = SyncBodyBuilder.BuildOutlookBody(ownerName, task.Importance, task.Memo);
             item.Save();
         }

@@ -13,6 +13,7 @@ using CommunityToolkit.Mvvm.Input;
 using TaskCatcher.App.Infrastructure.Data;
 using TaskCatcher.App.Services;
 using TaskCatcher.Core.Abstractions;
+using TaskCatcher.Core.Domain;
 using TaskCatcher.Core.Logic;
 using Microsoft.EntityFrameworkCore;
 
@@ -32,7 +33,7 @@ public partial class QuickEntryViewModel : ObservableObject
 
     public bool IsTimeEnabled => !IsAllDay;
     public ObservableCollection<string> TimeOptions { get; } = new();
-    public ObservableCollection<TaskCatcher.Core.Domain.Owner> Owners { get; } = new();
+    public ObservableCollection<Owner> Owners { get; } = new();
 
     [ObservableProperty] [NotifyCanExecuteChangedFor(nameof(SaveCommand))] private string _title = "";
     [ObservableProperty] private string _memo = "";
@@ -176,7 +177,7 @@ public partial class QuickEntryViewModel : ObservableObject
         // The new owner goes one past the highest DisplayOrder, counting deleted rows, so the very
         // first owner gets 1 and becomes the default.
         var nextOrder = db.Owners.Any() ? db.Owners.Max(o => o.DisplayOrder) : 0;
-        db.Owners.Add(new TaskCatcher.Core.Domain.Owner { Name = name, DisplayOrder = nextOrder + 1, IsDeleted = false });
+        db.Owners.Add(new Owner { Name = name, DisplayOrder = nextOrder + 1, IsDeleted = false });
         await db.SaveChangesAsync();
         // Reloading also resets SelectedOwnerId to the default owner.
         await LoadOwnersAsync();

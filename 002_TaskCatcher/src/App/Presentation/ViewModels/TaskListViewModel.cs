@@ -130,9 +130,9 @@ public partial class TaskListViewModel : ObservableObject, IDisposable
         var view = CollectionViewSource.GetDefaultView(_db.Tasks.Local.ToObservableCollection());
         view.SortDescriptions.Clear();
         // Latest ToDate first, then latest FromDate, then lowest Id to order ties.
-        view.SortDescriptions.Add(new System.ComponentModel.SortDescription(nameof(TaskItem.ToDate), System.ComponentModel.ListSortDirection.Descending));
-        view.SortDescriptions.Add(new System.ComponentModel.SortDescription(nameof(TaskItem.FromDate), System.ComponentModel.ListSortDirection.Descending));
-        view.SortDescriptions.Add(new System.ComponentModel.SortDescription(nameof(TaskItem.Id), System.ComponentModel.ListSortDirection.Ascending));
+        view.SortDescriptions.Add(new SortDescription(nameof(TaskItem.ToDate), ListSortDirection.Descending));
+        view.SortDescriptions.Add(new SortDescription(nameof(TaskItem.FromDate), ListSortDirection.Descending));
+        view.SortDescriptions.Add(new SortDescription(nameof(TaskItem.Id), ListSortDirection.Ascending));
         // The filter reads FilterStart, FilterEnd, SearchText and DateTime.Today on each run, so
         // their change handlers only need Refresh.
         view.Filter = o =>
