@@ -37,7 +37,7 @@ public partial class QuickEntryViewModel : ObservableObject
 
     [ObservableProperty] [NotifyCanExecuteChangedFor(nameof(SaveCommand))] private string _title = "";
     [ObservableProperty] private string _memo = "";
-    [ObservableProperty] private int _importance = 1;
+    [ObservableProperty] private int _importance = Priority.Default;
     [ObservableProperty] private bool _isAllDay;
     [ObservableProperty] private DateTime _fromDate = DateTime.Today;
     [ObservableProperty] private DateTime _toDate = DateTime.Today;
@@ -119,7 +119,7 @@ public partial class QuickEntryViewModel : ObservableObject
     public void ResetForNewCapture(string capturedText)
     {
         ApplyDefaults();
-        Importance = 1;
+        Importance = Priority.Default;
         Memo = "";
         if (Owners.Count > 0)
         {
